@@ -11,6 +11,7 @@ namespace JSHIS_DLL
 {
     public class NativeBridge
     {
+        [UnmanagedCallersOnly(EntryPoint = "ConvertUtf8")]
         public static IntPtr ConvertUtf8(IntPtr stringUTF8)
         {
             string strng = Marshal.PtrToStringAuto(stringUTF8);
@@ -19,6 +20,7 @@ namespace JSHIS_DLL
             return Marshal.StringToHGlobalAuto(strng);
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "ParseJsonOffices")]
         public static IntPtr ParseJsonOffices(IntPtr stringOffices)
         {
             string strng;
@@ -35,6 +37,7 @@ namespace JSHIS_DLL
             return Marshal.StringToHGlobalAuto("Completed");
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "HttpZENVELIAGet")]
         public static IntPtr HttpZENVELIAGet(IntPtr stringUser, IntPtr stringPassword, IntPtr stringLogin, IntPtr stringURL)
         {
             Console.WriteLine("2019.12.22-02");
@@ -58,6 +61,7 @@ namespace JSHIS_DLL
             return Marshal.StringToHGlobalAuto(response);
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "HttpZENVELIAUploadFileAndJsonString")]
         public static IntPtr HttpZENVELIAUploadFileAndJsonString(IntPtr stringUser, IntPtr stringPassword, IntPtr stringLogin, IntPtr stringURL, IntPtr stringFilePath, IntPtr stringPostData, IntPtr stringNodeData)
         {
             string user = Marshal.PtrToStringAuto(stringUser);
@@ -203,6 +207,7 @@ namespace JSHIS_DLL
             return Marshal.StringToHGlobalAuto(result);
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "HttpZENVELIAGetBinary")]
         public static IntPtr HttpZENVELIAGetBinary(IntPtr stringUser, IntPtr stringPassword, IntPtr stringLogin, IntPtr stringURL, IntPtr stringPathName)
         {
             Console.WriteLine("2019.12.22-02");
@@ -239,6 +244,7 @@ namespace JSHIS_DLL
             return Marshal.StringToHGlobalAuto(pathName);
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "HttpZENVELIAPost")]
         public static IntPtr HttpZENVELIAPost(IntPtr stringUser, IntPtr stringPassword, IntPtr stringLogin, IntPtr stringURL, IntPtr stringPostData)
         {
             Console.WriteLine("2019.12.22-02");
@@ -405,6 +411,7 @@ namespace JSHIS_DLL
 
         #endregion
 
+        [UnmanagedCallersOnly(EntryPoint = "HttpRequest")]
         public static IntPtr HttpRequest(IntPtr stringPtr)
         {
             string response;
@@ -430,6 +437,7 @@ namespace JSHIS_DLL
         }
 
 
+        [UnmanagedCallersOnly(EntryPoint = "Count")]
         public static int Count(IntPtr stringPtr)
         {
             string strng = Marshal.PtrToStringAuto(stringPtr);
@@ -437,6 +445,7 @@ namespace JSHIS_DLL
             return (strng?.Length ?? 0);
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "Through")]
         public static IntPtr Through(IntPtr stringPtr)
         {
             string strng = Marshal.PtrToStringAuto(stringPtr);
@@ -444,11 +453,13 @@ namespace JSHIS_DLL
             return Marshal.StringToHGlobalAuto(strng);
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "GetString")]
         public static IntPtr GetString()
         {
             return Marshal.StringToHGlobalAuto("Hello from C# DLL");
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "UploadSingleFile")]
         public static IntPtr UploadSingleFile(IntPtr stringUrl, IntPtr stringFile1)
         {
             Console.WriteLine("Hello from UploadTwoFiles");
@@ -471,6 +482,7 @@ namespace JSHIS_DLL
             return Marshal.StringToHGlobalAuto(response);
         }
 
+        [UnmanagedCallersOnly(EntryPoint = "UploadTwoFiles")]
         public static IntPtr UploadTwoFiles(IntPtr stringUrl, IntPtr stringFile1, IntPtr stringFile2)
         {
             Console.WriteLine("Hello from UploadTwoFiles");
