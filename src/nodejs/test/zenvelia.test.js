@@ -26,7 +26,7 @@ before(async () =>
         env: { ...process.env, ZENVELIA_PORT: '0', ZENVELIA_USER: user, ZENVELIA_PASSWORD: password, ZENVELIA_STORE: store },
         stdio: ['ignore', 'pipe', 'inherit'],
     });
-    const [line] = await new Promise((resolve) => server.stdout.once('data', (data) => resolve([data.toString()])));
+    const line = await new Promise((resolve) => server.stdout.once('data', (data) => resolve(data.toString())));
     base = /http:\/\/127\.0\.0\.1:\d+/.exec(line)[0];
     login = base + '/login';
     fs.writeFileSync(local('a.txt'), 'first file\n');
