@@ -52,8 +52,9 @@ function storeUpload(request, body)
     {
         if (part.filename !== undefined)
         {
-            fs.writeFileSync(path.join(store, path.basename(part.filename)), part.content);
-            stored.files.push({ part: part.name, name: path.basename(part.filename), size: part.content.length });
+            const name = path.basename(part.filename);
+            fs.writeFileSync(path.join(store, name), part.content);
+            stored.files.push({ part: part.name, name, size: part.content.length });
         }
         else if (part.name === 'geophys')
         {
