@@ -3,8 +3,8 @@
 // request and the files it stored.
 // Settings: ZENVELIA_PORT (8710; 0 takes a free port), ZENVELIA_USER and ZENVELIA_PASSWORD (the one
 // account, zenvelia / seismap), ZENVELIA_STORE (the folder of stored files, ./zenvelia-store).
-// Always answers with status 200 and says a failure in the body: the library ends its host process
-// on any other status, and learns of a refused login only from the word "Unable".
+// Always answers with status 200 and says a failure in the body: on any other status the library's
+// uploads end its host process, and it learns of a refused login only from the word "Unable".
 'use strict';
 const crypto = require('crypto');
 const fs = require('fs');

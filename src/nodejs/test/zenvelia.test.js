@@ -119,3 +119,22 @@ test('HttpRequest to a port where nothing listens hands back the error message',
     await new Promise((resolve) => probe.close(resolve));
     assert.match(returned('HttpRequest', 'http://127.0.0.1:' + port + '/files'), /refused/i);
 });
+
+test('a login answered with an error status hands back Unable instead of ending the host', async () =>
+{
+    const refusing = spawn(process.execPath, ['-e', "require('http').createServer((q, s) => { s.statusCode = 401; s.end(); })" +
+        ".listen(0, '127.0.0.1', function () { console.log(this.address().port); })"]);
+    const refused = 'http://127.0.0.1:' + String(await new Promise((resolve) => refusing.stdout.once('data', resolve))).trim();
+    try
+    {
+        assert.equal(returned('HttpZENVELIAUploadFileAndJsonString', user, password, refused + '/login', refused + '/geophys',
+            local('a.txt'), 'count=1', '35.6,139.7'), 'Unable to confirm user account');
+        assert.match(returned('HttpZENVELIAGet', user, password, refused + '/login', refused + '/files/a.txt'), /^Unable .*\(401\)/);
+        assert.match(returned('HttpZENVELIAGetBinary', user, password, refused + '/login', refused + '/files/a.txt', local('c.dat')),
+            /^Unable .*\(401\)/);
+    }
+    finally
+    {
+        refusing.kill();
+    }
+});

@@ -229,7 +229,15 @@ namespace JSHIS_DLL
                 return Marshal.StringToHGlobalAuto("");
             }
 
-            byte[] bres = HttpGetBinary(cookie, url);
+            byte[] bres;
+            try
+            {
+                bres = HttpGetBinary(cookie, url);
+            }
+            catch (WebException ex)
+            {
+                return Marshal.StringToHGlobalAuto("Unable to get response: " + ex.Message);
+            }
 
             BinaryWriter bw = new BinaryWriter(new FileStream(pathName, FileMode.Create));//出力ファイルを開く
             try
@@ -310,10 +318,17 @@ namespace JSHIS_DLL
             }
 
             // Get HttpWebResponse.
-            using (StreamReader sr = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()))
+            try
             {
-                response = sr.ReadToEnd();
-                sr.Close();
+                using (StreamReader sr = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()))
+                {
+                    response = sr.ReadToEnd();
+                    sr.Close();
+                }
+            }
+            catch (WebException ex)
+            {
+                return "Unable to get response: " + ex.Message;
             }
 
             return Regex.Unescape(response);
@@ -347,10 +362,17 @@ namespace JSHIS_DLL
             }
 
             // Get HttpWebResponse.
-            using (StreamReader sr = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()))
+            try
             {
-                response = sr.ReadToEnd();
-                sr.Close();
+                using (StreamReader sr = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()))
+                {
+                    response = sr.ReadToEnd();
+                    sr.Close();
+                }
+            }
+            catch (WebException ex)
+            {
+                return "Unable to get response: " + ex.Message;
             }
 
             return Regex.Unescape(response);
