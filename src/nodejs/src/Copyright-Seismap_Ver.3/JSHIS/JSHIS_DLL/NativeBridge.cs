@@ -14,21 +14,21 @@ namespace JSHIS_DLL
         [UnmanagedCallersOnly(EntryPoint = "ConvertUtf8")]
         public static IntPtr ConvertUtf8(IntPtr stringUTF8)
         {
-            string strng = Marshal.PtrToStringAuto(stringUTF8);
-            Console.WriteLine(strng);
+            string text = Marshal.PtrToStringAuto(stringUTF8);
+            Console.WriteLine(text);
 
-            return Marshal.StringToHGlobalAuto(strng);
+            return Marshal.StringToHGlobalAuto(text);
         }
 
         [UnmanagedCallersOnly(EntryPoint = "ParseJsonOffices")]
         public static IntPtr ParseJsonOffices(IntPtr stringOffices)
         {
-            string strng;
-            strng = Marshal.PtrToStringAuto(stringOffices);
-            Console.WriteLine(strng);
+            string json;
+            json = Marshal.PtrToStringAuto(stringOffices);
+            Console.WriteLine(json);
 
             // Deserializing JSON
-            foreach (var jd in JsonSerializer.Deserialize<Data[]>(strng))
+            foreach (var jd in JsonSerializer.Deserialize<Data[]>(json))
             {
                 Console.WriteLine("jsonData.cd = " + jd.Code);
                 Console.WriteLine("jsonData.nm = " + jd.Name);
@@ -438,15 +438,15 @@ namespace JSHIS_DLL
         {
             string response;
 
-            string strng = Marshal.PtrToStringAuto(stringPtr);
-            Console.WriteLine(strng);
+            string url = Marshal.PtrToStringAuto(stringPtr);
+            Console.WriteLine(url);
 
             var webClient = new System.Net.WebClient();
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             try
             {
-                response = webClient.DownloadString(strng); //Get
+                response = webClient.DownloadString(url); //Get
             }
             catch (WebException ex)
             {
@@ -462,17 +462,17 @@ namespace JSHIS_DLL
         [UnmanagedCallersOnly(EntryPoint = "Count")]
         public static int Count(IntPtr stringPtr)
         {
-            string strng = Marshal.PtrToStringAuto(stringPtr);
+            string text = Marshal.PtrToStringAuto(stringPtr);
 
-            return (strng?.Length ?? 0);
+            return (text?.Length ?? 0);
         }
 
         [UnmanagedCallersOnly(EntryPoint = "Through")]
         public static IntPtr Through(IntPtr stringPtr)
         {
-            string strng = Marshal.PtrToStringAuto(stringPtr);
+            string text = Marshal.PtrToStringAuto(stringPtr);
 
-            return Marshal.StringToHGlobalAuto(strng);
+            return Marshal.StringToHGlobalAuto(text);
         }
 
         [UnmanagedCallersOnly(EntryPoint = "GetString")]
@@ -485,18 +485,15 @@ namespace JSHIS_DLL
         public static IntPtr UploadSingleFile(IntPtr stringUrl, IntPtr stringFile1)
         {
             Console.WriteLine("Hello from UploadTwoFiles");
-            string strng;
+            string url = Marshal.PtrToStringAuto(stringUrl);
+            Console.WriteLine(url);
 
-            strng = Marshal.PtrToStringAuto(stringUrl);
-            string url = strng;
-            Console.WriteLine(strng);
-
-            string strng2 = Marshal.PtrToStringAuto(stringFile1);
-            Console.WriteLine(strng2);
+            string file1 = Marshal.PtrToStringAuto(stringFile1);
+            Console.WriteLine(file1);
 
             // List to store multiple file paths
             System.Collections.Generic.List<string> filePaths = new System.Collections.Generic.List<string>();
-            filePaths.Add(@strng2);
+            filePaths.Add(file1);
 
             string response = UploadFiles(url, filePaths);
             Console.WriteLine(response);
@@ -508,24 +505,21 @@ namespace JSHIS_DLL
         public static IntPtr UploadTwoFiles(IntPtr stringUrl, IntPtr stringFile1, IntPtr stringFile2)
         {
             Console.WriteLine("Hello from UploadTwoFiles");
-            string strng;
+            string url = Marshal.PtrToStringAuto(stringUrl);
+            Console.WriteLine(url);
 
-            strng = Marshal.PtrToStringAuto(stringUrl);
-            string url = strng;
-            Console.WriteLine(strng);
+            string file1 = Marshal.PtrToStringAuto(stringFile1);
+            Console.WriteLine(file1);
 
-            string strng2 = Marshal.PtrToStringAuto(stringFile1);
-            Console.WriteLine(strng2);
-
-            string strng3 = Marshal.PtrToStringAuto(stringFile2);
-            Console.WriteLine(strng3);
+            string file2 = Marshal.PtrToStringAuto(stringFile2);
+            Console.WriteLine(file2);
 
             // List to store multiple file paths
             System.Collections.Generic.List<string> filePaths = new System.Collections.Generic.List<string>();
-            filePaths.Add(@strng2);
-            if (strng3.Length > 0)
+            filePaths.Add(file1);
+            if (file2.Length > 0)
             {
-                filePaths.Add(@strng3);
+                filePaths.Add(file2);
             }
 
             string response = UploadFiles(url, filePaths);
