@@ -229,10 +229,10 @@ namespace JSHIS_DLL
                 return Marshal.StringToHGlobalAuto("");
             }
 
-            byte[] bres;
+            byte[] data;
             try
             {
-                bres = HttpGetBinary(cookie, url);
+                data = HttpGetBinary(cookie, url);
             }
             catch (WebException ex)
             {
@@ -242,7 +242,7 @@ namespace JSHIS_DLL
             BinaryWriter bw = new BinaryWriter(new FileStream(pathName, FileMode.Create));//出力ファイルを開く
             try
             {
-                bw.Write(bres);         //byte配列をファイルに書き出し
+                bw.Write(data);         //byte配列をファイルに書き出し
             }
             finally
             {
@@ -266,8 +266,8 @@ namespace JSHIS_DLL
 
             CookieContainer cookie = new CookieContainer();
 
-            string postStr2 = "name=" + Uri.EscapeDataString(user ?? "") + "&password=" + Uri.EscapeDataString(password ?? "");
-            response = HttpPost(cookie, loginUrl, postStr2);
+            string loginStr = "name=" + Uri.EscapeDataString(user ?? "") + "&password=" + Uri.EscapeDataString(password ?? "");
+            response = HttpPost(cookie, loginUrl, loginStr);
 
             if (url.Length > 0)
             {
