@@ -195,7 +195,7 @@ namespace JSHIS_DLL
             }
 
             // Get HttpWebResponse.
-            using (StreamReader sr = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()))
+            using (StreamReader sr = new StreamReader(webRequest.GetResponse().GetResponseStream()))
             {
                 response = sr.ReadToEnd();
                 sr.Close();
@@ -320,7 +320,7 @@ namespace JSHIS_DLL
             // Get HttpWebResponse.
             try
             {
-                using (StreamReader sr = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()))
+                using (StreamReader sr = new StreamReader(webRequest.GetResponse().GetResponseStream()))
                 {
                     response = sr.ReadToEnd();
                     sr.Close();
@@ -364,7 +364,7 @@ namespace JSHIS_DLL
             // Get HttpWebResponse.
             try
             {
-                using (StreamReader sr = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()))
+                using (StreamReader sr = new StreamReader(webRequest.GetResponse().GetResponseStream()))
                 {
                     response = sr.ReadToEnd();
                     sr.Close();
