@@ -307,7 +307,7 @@ namespace JSHIS_DLL
                 req = new StreamWriter(webRequest.GetRequestStream());
                 req.Write(postStr);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Console.WriteLine("Error");
                 return "Unable to send request.";
@@ -356,7 +356,7 @@ namespace JSHIS_DLL
                 // Get the RequestStream.
                 new StreamWriter(webRequest.GetRequestStream());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -397,7 +397,7 @@ namespace JSHIS_DLL
                 // Get the RequestStream.
                 new StreamWriter(webRequest.GetRequestStream());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
